@@ -100,10 +100,12 @@ namespace LORVIVIO.Installer
             }
 
             // Each application installer catches only its own exception type; that exception is
-            // logged and leaves success unchanged, and any other exception leaves Install.
+            // logged and leaves success unchanged, and any other exception leaves Install. An
+            // application whose tool set is Do Not Install is left as it is; None resets it to
+            // the application's defaults.
             try
             {
-                if (DCCToolSet.None != maxToolSet)
+                if (DCCToolSet.DoNotInstall != maxToolSet)
                 {
                     success &= this.InstallAutodesk3dsmax(log, installerConfig, maxToolSet);
                 }
@@ -114,7 +116,7 @@ namespace LORVIVIO.Installer
             }
             try
             {
-                if (DCCToolSet.None != mbToolSet)
+                if (DCCToolSet.DoNotInstall != mbToolSet)
                 {
                     success &= this.InstallAutodeskMotionBuilder(log, installerConfig, mbToolSet,
                                                                  mbInstallPython);
@@ -126,7 +128,7 @@ namespace LORVIVIO.Installer
             }
             try
             {
-                if (DCCToolSet.None != mudboxToolSet)
+                if (DCCToolSet.DoNotInstall != mudboxToolSet)
                 {
                     success &= this.InstallAutodeskMudbox(log, installerConfig, mudboxToolSet);
                 }
@@ -402,10 +404,10 @@ namespace LORVIVIO.Installer
                     Autodesk3dsmax.IsVersionInstalled(version, true))
                 {
                     // Tool sets are tried in enum order and the first one whose path occurs in a
-                    // plugin path wins; None and Current are never returned from this loop.
+                    // plugin path wins; Do Not Install and None have no path and are skipped.
                     foreach (DCCToolSet thisToolSet in Enum.GetValues(typeof(DCCToolSet)).Cast<DCCToolSet>())
                     {
-                        if (DCCToolSet.None == thisToolSet || DCCToolSet.Current == thisToolSet)
+                        if (DCCToolSet.DoNotInstall == thisToolSet || DCCToolSet.None == thisToolSet)
                             continue;
                         String toolSetPath = thisToolSet.ToolPath();
                         // This is a substring match on the tool path, not a full path comparison.
@@ -493,7 +495,7 @@ namespace LORVIVIO.Installer
                 {
                     foreach (DCCToolSet thisToolSet in Enum.GetValues(typeof(DCCToolSet)).Cast<DCCToolSet>())
                     {
-                        if (DCCToolSet.None == thisToolSet || DCCToolSet.Current == thisToolSet)
+                        if (DCCToolSet.DoNotInstall == thisToolSet || DCCToolSet.None == thisToolSet)
                             continue;
                         String toolSetPath = thisToolSet.ToolPath();
                         String pluginPath = Path.Combine(this.m_Config.ToolsRoot, "dcc", toolSetPath,
@@ -602,7 +604,7 @@ namespace LORVIVIO.Installer
                 {
                     foreach (DCCToolSet thisToolSet in Enum.GetValues(typeof(DCCToolSet)).Cast<DCCToolSet>())
                     {
-                        if (DCCToolSet.None == thisToolSet || DCCToolSet.Current == thisToolSet)
+                        if (DCCToolSet.DoNotInstall == thisToolSet || DCCToolSet.None == thisToolSet)
                             continue;
 
                         if (AutodeskMudbox.GetAdditionalPluginPaths(version).Any())

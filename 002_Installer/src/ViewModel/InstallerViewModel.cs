@@ -784,21 +784,21 @@ namespace Installer.ViewModel
                 SetupConfig();
                 ToolsInstaller installer = new ToolsInstaller(m_Config);
 
-                DCCToolSet eAutodesk3dsmaxToolSet = DCCToolSet.Unknown;
-                // A package that is not installed is always passed as Unknown, whatever toolset is
-                // selected for it.
+                DCCToolSet eAutodesk3dsmaxToolSet = DCCToolSet.DoNotInstall;
+                // A package that is not installed is always passed as DoNotInstall, whatever
+                // toolset is selected for it.
                 if (CanSelectDCCToolSet3dsmax)
                 {
                     eAutodesk3dsmaxToolSet = this.SelectedDCCToolSet3dsmax.ToolSet;
                 }
 
-                DCCToolSet eAutodeskMotionBuilderToolSet = DCCToolSet.Unknown;
+                DCCToolSet eAutodeskMotionBuilderToolSet = DCCToolSet.DoNotInstall;
                 if (CanSelectDCCToolSetMotionBuilder)
                 {
                     eAutodeskMotionBuilderToolSet = this.SelectedDCCToolSetMotionBuilder.ToolSet;
                 }
 
-                DCCToolSet eAutodeskMudboxToolSet = DCCToolSet.Unknown;
+                DCCToolSet eAutodeskMudboxToolSet = DCCToolSet.DoNotInstall;
                 if (CanSelectDCCToolSetMudbox)
                 {
                     eAutodeskMudboxToolSet = this.SelectedDCCToolSetMudbox.ToolSet;
@@ -839,8 +839,8 @@ namespace Installer.ViewModel
             AvailableThemes = new ObservableCollection<ApplicationTheme>(RsApplication.AvailableThemes);
             // Every LogLevel value is offered, in the enum's declared order.
             AvailableLogLevels = new ObservableCollection<LogLevel>(from level in Enum.GetValues(typeof(LogLevel)).Cast<LogLevel>() select level);
-            // One view model is made for each DCCToolSet value, Unknown included. The lookups in
-            // LoadSettings depend on Unknown having an entry.
+            // One view model is made for each DCCToolSet value, DoNotInstall included. The lookups
+            // in LoadSettings depend on DoNotInstall having an entry.
             AvailableDCCToolSets = new ObservableCollection<DCCToolSetViewModel>(
                 from t in Enum.GetValues(typeof(DCCToolSet)).Cast<DCCToolSet>()
                     select new DCCToolSetViewModel(t));
@@ -895,19 +895,19 @@ namespace Installer.ViewModel
                 try
                 {
                     // This reads the toolset currently set up for the package so the installer
-                    // preselects it. It falls back to the Unknown entry if the read fails.
+                    // preselects it. It falls back to the DoNotInstall entry if the read fails.
                     DCCToolSet ts = installer.GetInstalledAutodesk3dsmaxToolSet(Log, installerConfig);
                     SelectedDCCToolSet3dsmax = this.AvailableDCCToolSets.Where(d => (d.ToolSet == ts)).FirstOrDefault();
                 }
                 catch (Exception)
                 {
                     Log.ErrorCtx(LOG_CTX, "Error reading Autodesk 3dsmax toolset setup.");
-                    SelectedDCCToolSet3dsmax = this.AvailableDCCToolSets.Where(d => (d.ToolSet == DCCToolSet.Unknown)).FirstOrDefault();
+                    SelectedDCCToolSet3dsmax = this.AvailableDCCToolSets.Where(d => (d.ToolSet == DCCToolSet.DoNotInstall)).FirstOrDefault();
                 }
             }
             else
             {
-                SelectedDCCToolSet3dsmax = this.AvailableDCCToolSets.Where(d => (d.ToolSet == DCCToolSet.Unknown)).FirstOrDefault();
+                SelectedDCCToolSet3dsmax = this.AvailableDCCToolSets.Where(d => (d.ToolSet == DCCToolSet.DoNotInstall)).FirstOrDefault();
             }
 
             if (CanSelectDCCToolSetMotionBuilder)
@@ -916,10 +916,9 @@ namespace Installer.ViewModel
                 {
                     DCCToolSet ts = installer.GetInstalledAutodeskMotionBuilderToolSet(Log, installerConfig);
                     SelectedDCCToolSetMotionBuilder = this.AvailableDCCToolSets.Where(d => (d.ToolSet == ts)).FirstOrDefault();
-                    // The scripts flag is read back only for the embed-scripts toolset and
-                    // defaults to true for any other toolset. After an exception it keeps its
-                    // previous value.
-                    if (ts == DCCToolSet.ProjectConfigEmbedScripts)
+                    // The scripts flag is read back only for the Current toolset and defaults to
+                    // true for any other toolset. After an exception it keeps its previous value.
+                    if (ts == DCCToolSet.Current)
                     {
                         InstallDCCPythonScripts = installer.GetInstalledAutodeskMotionBuilderScripts(Log, installerConfig);
                     }
@@ -931,12 +930,12 @@ namespace Installer.ViewModel
                 catch (Exception)
                 {
                     Log.ErrorCtx(LOG_CTX, "Error reading Autodesk MotionBuilder toolset setup.");
-                    SelectedDCCToolSetMotionBuilder = this.AvailableDCCToolSets.Where(d => (d.ToolSet == DCCToolSet.Unknown)).FirstOrDefault();
+                    SelectedDCCToolSetMotionBuilder = this.AvailableDCCToolSets.Where(d => (d.ToolSet == DCCToolSet.DoNotInstall)).FirstOrDefault();
                 }
             }
             else
             {
-                SelectedDCCToolSetMotionBuilder = this.AvailableDCCToolSets.Where(d => (d.ToolSet == DCCToolSet.Unknown)).FirstOrDefault();
+                SelectedDCCToolSetMotionBuilder = this.AvailableDCCToolSets.Where(d => (d.ToolSet == DCCToolSet.DoNotInstall)).FirstOrDefault();
             }
 
             if (CanSelectDCCToolSetMudbox)
@@ -949,12 +948,12 @@ namespace Installer.ViewModel
                 catch (Exception)
                 {
                     Log.ErrorCtx(LOG_CTX, "Error reading Autodesk Mudbox toolset setup.");
-                    SelectedDCCToolSetMudbox = this.AvailableDCCToolSets.Where(d => (d.ToolSet == DCCToolSet.Unknown)).FirstOrDefault();
+                    SelectedDCCToolSetMudbox = this.AvailableDCCToolSets.Where(d => (d.ToolSet == DCCToolSet.DoNotInstall)).FirstOrDefault();
                 }
             }
             else
             {
-                SelectedDCCToolSetMudbox = this.AvailableDCCToolSets.Where(d => (d.ToolSet == DCCToolSet.Unknown)).FirstOrDefault();
+                SelectedDCCToolSetMudbox = this.AvailableDCCToolSets.Where(d => (d.ToolSet == DCCToolSet.DoNotInstall)).FirstOrDefault();
             }
 
             return true;
