@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using LORVIVIO.Interop.AutodeskMudbox;
-using Microsoft.Win32;
 using Xunit;
 
 // Tests share the process environment (RS_TOOLSROOT) and registry keys: run them one at a time.
@@ -13,36 +12,19 @@ namespace LORVIVIO.Tests
     {
         private static readonly String KEY = MudboxVersion.AutodeskMudbox2014.RegistryKey();
 
-        private static void WithLocation(Object location, Action test)
-        {
-            RegistryKey hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-            using (RegistryKey key = hklm.CreateSubKey(KEY))
-            {
-                if (null != location)
-                    key.SetValue("Location", location);
-            }
-            try
-            {
-                test();
-            }
-            finally
-            {
-                hklm.DeleteSubKeyTree(KEY);
-            }
-        }
 
         [Fact]
         public void InstalledVersionIsFoundThroughItsLocation()
         {
             String location = Path.Combine(Path.GetTempPath(), "Mudbox 2014");
-            WithLocation(location, () =>
+            using (new InstalledKey(KEY, "Location", location))
             {
                 Assert.True(AutodeskMudbox.IsInstalled());
                 Assert.True(AutodeskMudbox.IsVersionInstalled(MudboxVersion.AutodeskMudbox2014));
                 Assert.Equal(location, AutodeskMudbox.GetInstallPath(MudboxVersion.AutodeskMudbox2014));
                 Assert.Equal(Path.Combine(location, "mudbox.exe"),
                     AutodeskMudbox.GetExecutablePath(MudboxVersion.AutodeskMudbox2014));
-            });
+            }
         }
 
         [Theory]
@@ -50,12 +32,12 @@ namespace LORVIVIO.Tests
         [InlineData("  ")]
         public void KeyWithoutLocationIsNotInstalled(String location)
         {
-            WithLocation(location, () =>
+            using (new InstalledKey(KEY, "Location", location))
             {
                 Assert.False(AutodeskMudbox.IsInstalled());
                 Assert.Throws<AutodeskMudboxException>(() => AutodeskMudbox.GetInstallPath(MudboxVersion.AutodeskMudbox2014));
                 Assert.Throws<AutodeskMudboxException>(() => AutodeskMudbox.GetExecutablePath(MudboxVersion.AutodeskMudbox2014));
-            });
+            }
         }
 
         [Fact]
