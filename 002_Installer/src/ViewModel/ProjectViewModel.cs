@@ -11,7 +11,6 @@ using P4API;
 using LORVIVIO.Base.Logging;
 using LORVIVIO.SourceControl.Perforce;
 using LORVIVIO.Base.IO;
-using LORVIVIO.Editor.SharedCommands;
 
 namespace Installer.ViewModel
 {
