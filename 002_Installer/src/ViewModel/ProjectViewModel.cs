@@ -156,18 +156,16 @@ namespace Installer.ViewModel
             allProjectPlatforms = allProjectPlatforms.Distinct();
 
             List<LORVIVIO.Platform.Platform> projPlatformsList = allProjectPlatforms.ToList();
-            // Sorts by friendly name so display order is stable and readable. Nothing later in the
-            // constructor reads this sorted list.
+            // Sorts by friendly name so display order is stable and readable.
             projPlatformsList.Sort((x, y) => PlatformUtils.PlatformToFriendlyName(x).CompareTo(PlatformUtils.PlatformToFriendlyName(y)));
 
             List<String> sortedBranches = coreProject.Branches.Select(b => b.Key).ToList();
             sortedBranches.Sort((x, y) => x.CompareTo(y));
             Branches = new ObservableCollection<BranchViewModel>();
             // Each branch view model is built from the distinct platforms across every branch, not
-            // just its own, so every branch row covers the same platform set. The unsorted
-            // sequence is passed, so branch targets follow first-seen platform order rather than
-            // the friendly-name order built above.
-            Branches.AddRange(sortedBranches.Select(b => new BranchViewModel(this, b, allProjectPlatforms)));
+            // just its own, so every branch row covers the same platform set, in the friendly-name
+            // order built above.
+            Branches.AddRange(sortedBranches.Select(b => new BranchViewModel(this, b, projPlatformsList)));
 
             if (coreProject.DefaultBranch != null)
             {
