@@ -32,13 +32,15 @@ namespace LORVIVIO.Base.Logging
         }
 
         /// <summary>
-        /// Send a log's messages to a file named after its context, in LogDirectory, as well.
+        /// Send a log's messages to a file named after its context, in LogDirectory, as well; the
+        /// file starts empty.
         /// </summary>
         public static void CreateUniversalLogFile(IUniversalLog log)
         {
             UniversalLog universalLog = (UniversalLog)log;
             Directory.CreateDirectory(LogDirectory);
             universalLog.Filename = Path.Combine(LogDirectory, universalLog.Context + ".log");
+            File.WriteAllText(universalLog.Filename, String.Empty);
         }
     }
 
