@@ -63,18 +63,7 @@ namespace LORVIVIO.Interop.Autodesk3dsmax
         /// </summary>
         public static void SetAdditionalPluginPaths(MaxVersion version, bool is64bit, IDictionary<String, String> paths)
         {
-            try
-            {
-                String filename = GetPluginConfigFilename(version, is64bit);
-                IniFile file = IniFile.Load(filename);
-                foreach (KeyValuePair<String, String> path in paths)
-                    file.SetValue(path.Key, DIRECTORIES, path.Value);
-                file.Save(filename, IniFileSaveOption.None);
-            }
-            catch (Exception ex)
-            {
-                throw (new Autodesk3dsmaxException("Failed to set plugin paths.", ex));
-            }
+            SetDirectories(version, is64bit, PLUGIN_CONFIG, paths, "Failed to set plugin paths.");
         }
 
         /// <summary>
@@ -111,21 +100,14 @@ namespace LORVIVIO.Interop.Autodesk3dsmax
         public static void SetAdditionalConfigPaths(MaxVersion version, bool is64bit, String plugCfgPath,
             String scriptPath, String startupScriptPath, String macroScriptPath, String iconPath)
         {
-            try
+            SetDirectories(version, is64bit, MAX_CONFIG, new Dictionary<String, String>()
             {
-                String filename = Path.Combine(version.UserConfigPath(is64bit), MAX_CONFIG);
-                IniFile file = IniFile.Load(filename);
-                file.SetValue("PlugCFG", DIRECTORIES, plugCfgPath);
-                file.SetValue("Additional Scripts", DIRECTORIES, scriptPath);
-                file.SetValue("Additional Startup Scripts", DIRECTORIES, startupScriptPath);
-                file.SetValue("Additional Macros", DIRECTORIES, macroScriptPath);
-                file.SetValue("Additional Icons", DIRECTORIES, iconPath);
-                file.Save(filename, IniFileSaveOption.None);
-            }
-            catch (Exception ex)
-            {
-                throw (new Autodesk3dsmaxException("Failed to set config paths.", ex));
-            }
+                { "PlugCFG", plugCfgPath },
+                { "Additional Scripts", scriptPath },
+                { "Additional Startup Scripts", startupScriptPath },
+                { "Additional Macros", macroScriptPath },
+                { "Additional Icons", iconPath },
+            }, "Failed to set config paths.");
         }
 
         /// <summary>
@@ -155,6 +137,26 @@ namespace LORVIVIO.Interop.Autodesk3dsmax
         }
 
         #region Private Methods
+        /// <summary>
+        /// Set values in the [Directories] section of one of the version's settings files.
+        /// </summary>
+        private static void SetDirectories(MaxVersion version, bool is64bit, String settingsFile,
+            IDictionary<String, String> values, String error)
+        {
+            try
+            {
+                String filename = Path.Combine(version.UserConfigPath(is64bit), settingsFile);
+                IniFile file = IniFile.Load(filename);
+                foreach (KeyValuePair<String, String> value in values)
+                    file.SetValue(value.Key, DIRECTORIES, value.Value);
+                file.Save(filename, IniFileSaveOption.None);
+            }
+            catch (Exception ex)
+            {
+                throw (new Autodesk3dsmaxException(error, ex));
+            }
+        }
+
         private static String ReadInstallDir(MaxVersion version, bool is64bit)
         {
             RegistryKey openKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine,
