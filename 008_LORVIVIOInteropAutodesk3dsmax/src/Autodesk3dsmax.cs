@@ -44,9 +44,10 @@ namespace LORVIVIO.Interop.Autodesk3dsmax
         /// <remarks>Exception thrown if the version is not installed.</remarks>
         public static String GetInstallPath(MaxVersion version, bool is64bit)
         {
-            if (!IsVersionInstalled(version, is64bit))
+            String installDir = ReadInstallDir(version, is64bit);
+            if (String.IsNullOrWhiteSpace(installDir))
                 throw (new Autodesk3dsmaxException("3ds Max version not installed."));
-            return (ReadInstallDir(version, is64bit));
+            return (installDir);
         }
 
         /// <summary>
