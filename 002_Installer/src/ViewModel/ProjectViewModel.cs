@@ -127,7 +127,7 @@ namespace Installer.ViewModel
         public BranchViewModel DefaultBranch
         {
             get { return this.m_sDefaultBranch; }
-            internal set
+            set
             {
                 if (!ReferenceEquals(this.m_sDefaultBranch, value))
                 {

@@ -49,7 +49,7 @@ namespace Installer.ViewModel
         public bool IsEnabled
         {
             get { return m_bIsEnabled; }
-            internal set
+            set
             {
                 // Each real change makes every header of the project recompute its state. This
                 // requires the owning branch and project to be set.
