@@ -65,6 +65,12 @@ namespace LORVIVIO.Tests
                 project.Branches[1].Targets.Single(t => t.Platform == Platforms.Win64).IsEnabled = true;
                 Assert.True(win64.IsChecked);
                 Assert.True(coreProject.DefaultPlatforms[Platforms.Win64]);
+
+                TargetHeaderViewModel ps4 = project.TargetHeaders.Single(h => h.Name == "PlayStation 4");
+                ps4.IsChecked = false;
+                ps4.IsChecked = true;
+                Assert.True(project.Branches[0].Targets.Single(t => t.Platform == Platforms.PS4).IsEnabled);
+                Assert.False(project.Branches[1].Targets.Single(t => t.Platform == Platforms.PS4).IsEnabled);
             }
         }
 

@@ -574,6 +574,8 @@ namespace Installer.ViewModel
             ModernTheme = ApplicationTheme.DarkBlue;
 
             Projects = new ObservableCollection<ProjectViewModel>();
+            Projects.Add(new ProjectViewModel(config.CoreProject));
+            SelectedProject = Projects.FirstOrDefault();
             if (AvailablePerforceWorkspaces == null)
             {
                 AvailablePerforceWorkspaces = new ObservableCollection<string>();

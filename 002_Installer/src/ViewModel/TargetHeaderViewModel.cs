@@ -54,9 +54,9 @@ namespace Installer.ViewModel
                     {
                         foreach (TargetViewModel target in branch.Targets)
                         {
-                            // Targets are matched by friendly name, and only the first match in
-                            // each branch is changed.
-                            if (String.Equals(target.Name, _name))
+                            // Targets are matched by friendly name, and only the first editable
+                            // match in each branch is changed; read-only placeholders stay disabled.
+                            if (String.Equals(target.Name, _name) && !target.IsReadOnly)
                             {
                                 target.IsEnabled = value.Value;
                                 break;
