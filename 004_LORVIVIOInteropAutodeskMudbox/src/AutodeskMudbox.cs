@@ -18,13 +18,13 @@ namespace LORVIVIO.Interop.AutodeskMudbox
         private static readonly String MUDBOX_EXE = "mudbox.exe";
 
         /// <summary>
-        /// Extensions include the leading dot, as Path.GetExtension returns them. The default
-        /// comparer is case-sensitive, so ".MUD" does not match.
+        /// Extensions include the leading dot, as Path.GetExtension returns them. They are
+        /// compared without regard to case, as Windows does, so ".MUD" matches.
         /// </summary>
         private static readonly ISet<String> EXTENSIONS = new HashSet<String>(
             new String[] { 
                 ".mud" 
-            });
+            }, StringComparer.OrdinalIgnoreCase);
         #endregion // Constants
 
         /// <summary>
@@ -116,9 +116,9 @@ namespace LORVIVIO.Interop.AutodeskMudbox
         /// </summary>
         public static void SetAdditionalPluginPaths(MudboxVersion version, IEnumerable<String> paths)
         {
-            // This tests the process environment, while the value below is written to the user
-            // environment.
-            if (Environment.GetEnvironmentVariable(MUDBOX_PLUGIN_ENVIRONMENT_VARIABLE) == null && !paths.Any())
+            // This tests the user environment, where the value below is written, so an empty list
+            // still deletes a value set earlier.
+            if (Environment.GetEnvironmentVariable(MUDBOX_PLUGIN_ENVIRONMENT_VARIABLE, EnvironmentVariableTarget.User) == null && !paths.Any())
                 return; // No point proceeding if we don't have any additional plugins.
 
             try

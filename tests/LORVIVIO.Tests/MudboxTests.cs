@@ -49,7 +49,7 @@ namespace LORVIVIO.Tests
         [Theory]
         [InlineData("head.mud", true)]
         [InlineData(@"c:\sculpts\head.mud", true)]
-        [InlineData("head.MUD", false)]
+        [InlineData("head.MUD", true)]
         [InlineData("head.mud.bak", false)]
         [InlineData("head", false)]
         public void MudboxFilesAreKnownByExtension(String filename, bool expected)
