@@ -162,8 +162,8 @@ namespace LORVIVIO.Interop.AutodeskMudbox
                     foreach (String pluginPart in pluginParts)
                     {
                         // This drops the install plugins folder that SetAdditionalPluginPaths
-                        // prepends. It is an exact, case-sensitive string match.
-                        if (pluginPart == installPagePath)
+                        // prepends. Like Windows paths, it is matched without regard to case.
+                        if (String.Equals(pluginPart, installPagePath, StringComparison.OrdinalIgnoreCase))
                             continue;
                         result.Add(pluginPart);
                     }
