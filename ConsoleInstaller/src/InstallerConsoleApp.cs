@@ -80,11 +80,11 @@ namespace ConsoleInstaller
                     defaultBranch = defaultBranchArg;
             }
 
-            // Default tool sets stand in when reading the installed setup throws, so the install
+            // Do Not Install stands in when reading the installed setup throws, so the install
             // still runs; a failed read is only logged.
-            DCCToolSet toolSet1 = new DCCToolSet();
-            DCCToolSet toolSet2 = new DCCToolSet();
-            DCCToolSet toolSet3 = new DCCToolSet();
+            DCCToolSet maxToolSet = DCCToolSet.DoNotInstall;
+            DCCToolSet mbToolSet = DCCToolSet.DoNotInstall;
+            DCCToolSet mudboxToolSet = DCCToolSet.DoNotInstall;
             bool mobuScripts = false;
 
             #region Query Local System
@@ -93,7 +93,7 @@ namespace ConsoleInstaller
             // versions nothing will be changed.
             try
             {
-                toolSet1 = installer.GetInstalledAutodesk3dsmaxToolSet(base.Log, installerConfig);
+                maxToolSet = installer.GetInstalledAutodesk3dsmaxToolSet(base.Log, installerConfig);
             }
             catch (Exception)
             {
@@ -104,7 +104,7 @@ namespace ConsoleInstaller
             // tool set read throws, the flag stays false.
             try
             {
-                toolSet2 = installer.GetInstalledAutodeskMotionBuilderToolSet(base.Log, installerConfig);
+                mbToolSet = installer.GetInstalledAutodeskMotionBuilderToolSet(base.Log, installerConfig);
                 mobuScripts = installer.GetInstalledAutodeskMotionBuilderScripts(base.Log, installerConfig);
             }
             catch (Exception)
@@ -114,7 +114,7 @@ namespace ConsoleInstaller
 
             try
             {
-                toolSet3 = installer.GetInstalledAutodeskMudboxToolSet(base.Log, installerConfig);
+                mudboxToolSet = installer.GetInstalledAutodeskMudboxToolSet(base.Log, installerConfig);
             }
             catch (Exception)
             {
@@ -133,9 +133,9 @@ namespace ConsoleInstaller
                 result = installer.Install(
                     base.Log,
                     defaultBranch,
-                    toolSet1,
-                    toolSet2,
-                    toolSet3,
+                    maxToolSet,
+                    mbToolSet,
+                    mudboxToolSet,
                     mobuScripts
                 );
             }

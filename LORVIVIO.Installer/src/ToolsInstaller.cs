@@ -856,21 +856,21 @@ namespace LORVIVIO.Installer
 
             if (this.m_Config.VersionControlEnabled)
             {
-                using (P4 dummyP4 = new P4())
+                using (P4 p4 = new P4())
                 {
-                    dummyP4.Port = this.m_Config.VersionControlSettings.First().Server.ToString();
-                    dummyP4.User = this.m_Config.VersionControlSettings.First().Username;
-                    dummyP4.Client = this.m_Config.VersionControlSettings.First().Workspace;
-                    dummyP4.Connect();
+                    p4.Port = this.m_Config.VersionControlSettings.First().Server.ToString();
+                    p4.User = this.m_Config.VersionControlSettings.First().Username;
+                    p4.Client = this.m_Config.VersionControlSettings.First().Workspace;
+                    p4.Connect();
 
                     String originalEnv = System.Environment.GetEnvironmentVariable("P4CONFIG");
                     // A P4CONFIG value in the process environment takes precedence and is written
                     // back into the Perforce settings, so the two agree.
-                    String p4Config = dummyP4.Run_Set("P4CONFIG");
+                    String p4Config = p4.Run_Set("P4CONFIG");
                     if (!String.IsNullOrEmpty(originalEnv))
                     {
                         log.WarningCtx(LOG_CTX, "P4CONFIG set as user/system Environment Variable: {0}.  Syncing Perforce registry value.", originalEnv);
-                        dummyP4.Run_Set("P4CONFIG", originalEnv);
+                        p4.Run_Set("P4CONFIG", originalEnv);
                         p4Config = originalEnv;
                     }
 
@@ -878,7 +878,7 @@ namespace LORVIVIO.Installer
                     {
                         log.MessageCtx(LOG_CTX, "P4CONFIG not set; initialising to default.");
                         p4Config = ".p4config";
-                        dummyP4.Run_Set("P4CONFIG", p4Config);
+                        p4.Run_Set("P4CONFIG", p4Config);
                     }
                     else if (p4Config.IndexOfAny(new char[] { ':', '/', '\\' }) != -1)
                     {
@@ -926,9 +926,9 @@ namespace LORVIVIO.Installer
                         }
 
                         List<String> lines = new List<String>();
-                        lines.Add(String.Format("P4CLIENT={0}", dummyP4.Client));
-                        lines.Add(String.Format("P4PORT={0}", dummyP4.Port));
-                        lines.Add(String.Format("P4USER={0}", dummyP4.User));                        
+                        lines.Add(String.Format("P4CLIENT={0}", p4.Client));
+                        lines.Add(String.Format("P4PORT={0}", p4.Port));
+                        lines.Add(String.Format("P4USER={0}", p4.User));                        
                         // Each root gets the same client, port and user, taken from the first
                         // version-control setting.
                         System.IO.File.WriteAllLines(path, lines);

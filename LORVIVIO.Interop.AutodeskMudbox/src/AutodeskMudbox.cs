@@ -123,7 +123,7 @@ namespace LORVIVIO.Interop.AutodeskMudbox
 
             try
             {   
-                String installPagePath = Path.Combine(AutodeskMudbox.GetInstallPath(version), "plugins");
+                String installPluginPath = Path.Combine(AutodeskMudbox.GetInstallPath(version), "plugins");
                 String pluginPath = null;
                 // With no paths, pluginPath stays null, and setting a null value deletes the user
                 // variable.
@@ -131,7 +131,7 @@ namespace LORVIVIO.Interop.AutodeskMudbox
                 {
                     // The install plugins folder always comes first. For example,
                     // "X\plugins;D:\a;D:\b".
-                    pluginPath = String.Format("{0};{1}", installPagePath, String.Join(";", paths));
+                    pluginPath = String.Format("{0};{1}", installPluginPath, String.Join(";", paths));
                 }
 
                 Environment.SetEnvironmentVariable(MUDBOX_PLUGIN_ENVIRONMENT_VARIABLE, 
@@ -153,7 +153,7 @@ namespace LORVIVIO.Interop.AutodeskMudbox
             IList<String> result = new List<String>();
             try
             {
-                String installPagePath = Path.Combine(AutodeskMudbox.GetInstallPath(version), "plugins");
+                String installPluginPath = Path.Combine(AutodeskMudbox.GetInstallPath(version), "plugins");
                 String pluginPath = Environment.GetEnvironmentVariable(MUDBOX_PLUGIN_ENVIRONMENT_VARIABLE, 
                     EnvironmentVariableTarget.User);
                 if (null != pluginPath)
@@ -163,7 +163,7 @@ namespace LORVIVIO.Interop.AutodeskMudbox
                     {
                         // This drops the install plugins folder that SetAdditionalPluginPaths
                         // prepends. Like Windows paths, it is matched without regard to case.
-                        if (String.Equals(pluginPart, installPagePath, StringComparison.OrdinalIgnoreCase))
+                        if (String.Equals(pluginPart, installPluginPath, StringComparison.OrdinalIgnoreCase))
                             continue;
                         result.Add(pluginPart);
                     }

@@ -177,17 +177,17 @@ namespace Installer.ViewModel
 
         public IUsertype UserRole
         {
-            get { return m_sUserRole; }
+            get { return m_UserRole; }
             set
             {
-                if (m_sUserRole != value)
+                if (m_UserRole != value)
                 {
-                    m_sUserRole = value;
+                    m_UserRole = value;
                     NotifyPropertyChanged("UserRole");
                 }
             }
         }
-        private IUsertype m_sUserRole;
+        private IUsertype m_UserRole;
 
         public ObservableCollection<IUsertype> AvailableUserRoles
         {
@@ -318,18 +318,18 @@ namespace Installer.ViewModel
         /// </summary>
         public ApplicationTheme ModernTheme
         {
-            get { return m_sModernTheme; }
+            get { return m_eModernTheme; }
             set
             {
-                if (m_sModernTheme != value)
+                if (m_eModernTheme != value)
                 {
-                    m_sModernTheme = value;
+                    m_eModernTheme = value;
                     m_Application.SetTheme(value);
                     NotifyPropertyChanged("ModernTheme");
                 }
             }
         }
-        private ApplicationTheme m_sModernTheme;
+        private ApplicationTheme m_eModernTheme;
 
         public ObservableCollection<ApplicationTheme> AvailableThemes
         {
@@ -601,10 +601,10 @@ namespace Installer.ViewModel
                 ClearAllErrors("Username");
                 ClearAllErrors("Password");
 
-                IStudio sStudio = m_Config.Studios.ThisStudio;
+                IStudio studio = m_Config.Studios.ThisStudio;
                 IDictionary<String, Object> results;
 
-                if (ActiveDirectory.TryGetUserProperties(Username, Password, sStudio.ActiveDirectoryDomain, out results))
+                if (ActiveDirectory.TryGetUserProperties(Username, Password, studio.ActiveDirectoryDomain, out results))
                 {
                     // The directory "mail" attribute is multi-valued, and only its first value is
                     // kept. If the attribute is missing, the address becomes the literal "unknown"

@@ -47,7 +47,7 @@ namespace Installer.ViewModel
         /// <summary>
         /// Private field for the <see cref="DefaultBranch"/> property.
         /// </summary>
-        private BranchViewModel m_sDefaultBranch;
+        private BranchViewModel m_DefaultBranch;
 
         #endregion Fields
 
@@ -126,12 +126,12 @@ namespace Installer.ViewModel
         /// </summary>
         public BranchViewModel DefaultBranch
         {
-            get { return this.m_sDefaultBranch; }
+            get { return this.m_DefaultBranch; }
             set
             {
-                if (!ReferenceEquals(this.m_sDefaultBranch, value))
+                if (!ReferenceEquals(this.m_DefaultBranch, value))
                 {
-                    this.m_sDefaultBranch = value;
+                    this.m_DefaultBranch = value;
                     NotifyPropertyChanged("DefaultBranch");
                 }
             }
@@ -244,12 +244,12 @@ namespace Installer.ViewModel
                 }
 
                 IBranch coreBranch = config.CoreProject.Branches[branchVM.Key];
-                foreach (TargetViewModel targtVM in branchVM.Targets)
+                foreach (TargetViewModel targetVM in branchVM.Targets)
                 {
                     // Targets are matched by platform, not by name. A platform the config branch
                     // lacks is skipped silently, and the config target keeps its current Enabled
                     // value.
-                    if (!coreBranch.Targets.ContainsKey(targtVM.Platform))
+                    if (!coreBranch.Targets.ContainsKey(targetVM.Platform))
                     {
                         // Not logged, as it could be desired to not have the platform
                         continue;
@@ -257,7 +257,7 @@ namespace Installer.ViewModel
 
                     // Only the Enabled flag is written back. Every other target setting in the
                     // config is left as it was.
-                    coreBranch.Targets[targtVM.Platform].Enabled = targtVM.IsEnabled;
+                    coreBranch.Targets[targetVM.Platform].Enabled = targetVM.IsEnabled;
                 }
             }
         }
