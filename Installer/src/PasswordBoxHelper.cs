@@ -66,7 +66,7 @@ namespace Installer
 
             // IsUpdating is true only while PasswordChanged is copying the box's own text into the
             // property. In that case the same value is not written back into the box.
-            if (!(bool)GetIsUpdating(passwordBox))
+            if (!GetIsUpdating(passwordBox))
             {
                 passwordBox.Password = (string)e.NewValue;
             }

@@ -498,13 +498,7 @@ namespace LORVIVIO.Installer
                         if (DCCToolSet.DoNotInstall == thisToolSet || DCCToolSet.None == thisToolSet)
                             continue;
                         String toolSetPath = thisToolSet.ToolPath();
-                        String pluginPath = Path.Combine(this.m_Config.ToolsRoot, "dcc", toolSetPath,
-                                                         version.ToolPath(), "plugins",
-                                                         "x64");
-                        String expressionPluginPath = Path.Combine(this.m_Config.ToolsRoot, "dcc", toolSetPath,
-                                                         version.ToolPath(), "plugins",
-                                                         "x64", "expressions");
-                        if (AutodeskMotionBuilder.GetAdditionalPluginPaths(version, versionItem.Value).Where(p => p.Contains(toolSetPath)).Any())
+                        if (AutodeskMotionBuilder.GetAdditionalPluginPaths(version, true).Where(p => p.Contains(toolSetPath)).Any())
                             return (thisToolSet);
                     }
                 }
@@ -536,7 +530,7 @@ namespace LORVIVIO.Installer
                 {
                     // Only the first enabled and installed version is checked; later versions are
                     // ignored.
-                    return (AutodeskMotionBuilder.GetPythonStartupPath(version, versionItem.Value) != String.Empty);
+                    return (AutodeskMotionBuilder.GetPythonStartupPath(version, true) != String.Empty);
                 }
             }
 

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Reflection;
 using LORVIVIO.Base.Attributes;
 using System.Runtime.Serialization;
-using System.ComponentModel;
 
 
 namespace LORVIVIO.Interop.AutodeskMudbox
@@ -65,7 +64,7 @@ namespace LORVIVIO.Interop.AutodeskMudbox
                 GetCustomAttributes(typeof(FieldDisplayNameAttribute), false) as 
                     FieldDisplayNameAttribute[]).FirstOrDefault();
             if (null != attr)
-                return ((DisplayNameAttribute)attr).DisplayName;
+                return (attr.DisplayName);
 
             throw (new ArgumentException("Mudbox version has no FieldDisplayName defined."));
         }

@@ -806,7 +806,6 @@ namespace Installer.ViewModel
                     eAutodeskMudboxToolSet = this.SelectedDCCToolSetMudbox.ToolSet;
                 }
 
-                bool bInstallDCCPythonScripts = InstallDCCPythonScripts;
                 // The branch passed to the installer is the one chosen on the selected project.
                 // SetupConfig has already written the same key to the config.
                 String branchName = SelectedProject.DefaultBranch.Key;
@@ -816,7 +815,7 @@ namespace Installer.ViewModel
                     eAutodesk3dsmaxToolSet,
                     eAutodeskMotionBuilderToolSet,
                     eAutodeskMudboxToolSet,
-                    bInstallDCCPythonScripts);
+                    InstallDCCPythonScripts);
 
                 // Editor values are saved only when Install does not throw, even when the
                 // installer returns false.
@@ -840,7 +839,7 @@ namespace Installer.ViewModel
         {
             AvailableThemes = new ObservableCollection<ApplicationTheme>(RsApplication.AvailableThemes);
             // Every LogLevel value is offered, in the enum's declared order.
-            AvailableLogLevels = new ObservableCollection<LogLevel>(from level in Enum.GetValues(typeof(LogLevel)).Cast<LogLevel>() select level);
+            AvailableLogLevels = new ObservableCollection<LogLevel>(Enum.GetValues(typeof(LogLevel)).Cast<LogLevel>());
             // One view model is made for each DCCToolSet value, DoNotInstall included. The lookups
             // in LoadSettings depend on DoNotInstall having an entry.
             AvailableDCCToolSets = new ObservableCollection<DCCToolSetViewModel>(

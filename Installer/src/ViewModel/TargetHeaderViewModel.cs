@@ -41,7 +41,7 @@ namespace Installer.ViewModel
                 {
                     // The mixed (null) state counts as enabled in DefaultPlatforms; only false
                     // clears the entry.
-                    _project.CoreProject.DefaultPlatforms[_platform] = (value == false ? false : true);
+                    _project.CoreProject.DefaultPlatforms[_platform] = (value != false);
                     // Changes are pushed to targets only for a definite user choice. They are
                     // skipped while UpdateCheckedValue recomputes, because each target change
                     // makes every header recompute again.
